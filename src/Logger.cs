@@ -101,7 +101,7 @@ public class Logger : ILogger
                        .Enrich.WithProperty(FpsApiKeyPropertyName, MaskSecret(ConfigStorage.FpsConfig?.ApiKey))
                        .Enrich.WithProperty(FpsUserTokenPropertyName, MaskSecret(ConfigStorage.FpsConfig?.UserToken))
                        .Enrich.WithProperty(FpsMachineTokenPropertyName, MaskSecret(ConfigStorage.FpsConfig?.MachineToken))
-                       .WriteTo.Http("https://logs.example")
+                       .WriteTo.Http("https://logs.example", queueLimitBytes: null)
                        .WriteTo.Sentry(o =>
                         {
                             o.Dsn = "https://SENTRY_PUBLIC_KEY@sentry.example/0";

@@ -1,0 +1,6 @@
+namespace ConfigManager;
+
+public class PluginConfig
+{
+    public bool IsEnabledExtendedLogging { get; set; }
+}

@@ -1,0 +1,75 @@
+// Stand-in for the Sentry.Serilog package, which the registry does not serve: only what
+// src/Logger.cs calls, handing each event on to the Sentry SDK.
+using System;
+using Sentry.Serilog;
+using Serilog.Configuration;
+using Serilog.Core;
+using Serilog.Events;
+
+namespace Sentry.Serilog
+{
+    public class SentrySerilogOptions : SentryOptions
+    {
+        public LogEventLevel MinimumBreadcrumbLevel { get; set; }
+
+        public LogEventLevel MinimumEventLevel { get; set; }
+    }
+
+    /// <summary>
+    /// Starts the Sentry SDK with its options and closes it, flushing what is queued, when disposed.
+    /// </summary>
+    public class SentrySink : ILogEventSink, IDisposable
+    {
+        private readonly SentrySerilogOptions Options;
+
+        private readonly IDisposable Sdk;
+
+        public SentrySink(SentrySerilogOptions options)
+        {
+            Options = options;
+            Sdk = SentrySdk.Init(options);
+        }
+
+        public void Emit(LogEvent logEvent)
+        {
+            var message = logEvent.RenderMessage();
+            if (logEvent.Level >= Options.MinimumEventLevel)
+                SentrySdk.CaptureEvent(new SentryEvent(logEvent.Exception) { Message = message, Level = ToSentryLevel(logEvent.Level) });
+            if (logEvent.Level >= Options.MinimumBreadcrumbLevel)
+                SentrySdk.AddBreadcrumb(message, level: ToBreadcrumbLevel(logEvent.Level));
+        }
+
+        public void Dispose() => Sdk.Dispose();
+
+        private static SentryLevel ToSentryLevel(LogEventLevel level) => level switch
+        {
+            LogEventLevel.Fatal => SentryLevel.Fatal,
+            LogEventLevel.Error => SentryLevel.Error,
+            LogEventLevel.Warning => SentryLevel.Warning,
+            LogEventLevel.Information => SentryLevel.Info,
+            _ => SentryLevel.Debug
+        };
+
+        private static BreadcrumbLevel ToBreadcrumbLevel(LogEventLevel level) => level switch
+        {
+            LogEventLevel.Fatal => BreadcrumbLevel.Fatal,
+            LogEventLevel.Error => BreadcrumbLevel.Error,
+            LogEventLevel.Warning => BreadcrumbLevel.Warning,
+            LogEventLevel.Information => BreadcrumbLevel.Info,
+            _ => BreadcrumbLevel.Debug
+        };
+    }
+}
+
+namespace Serilog
+{
+    public static class SentrySinkExtensions
+    {
+        public static LoggerConfiguration Sentry(this LoggerSinkConfiguration writeTo, Action<SentrySerilogOptions> configure)
+        {
+            var options = new SentrySerilogOptions();
+            configure(options);
+            return writeTo.Sink(new SentrySink(options));
+        }
+    }
+}
