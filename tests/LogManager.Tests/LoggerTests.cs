@@ -1,6 +1,15 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using ConfigManager;
 using Xunit;
 
 namespace LogManager.Tests;
@@ -26,5 +35,63 @@ public class LoggerTests
         Assert.EndsWith("[ERR] error", tail[2]);
         Assert.EndsWith("[ERR] error with exception", tail[3]);
         Assert.Equal("System.InvalidOperationException: boom", tail[4]);
+    }
+
+    [Fact]
+    public void ExtendedLoggingSendsToRemoteHostsOnlyWhileOn()
+    {
+        // Records the host of each CONNECT that the remote sinks send through the proxy.
+        var hosts = new ConcurrentQueue<string>();
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                using var client = await listener.AcceptTcpClientAsync();
+                hosts.Enqueue(new StreamReader(client.GetStream()).ReadLine());
+            }
+        });
+        var proxy = HttpClient.DefaultProxy;
+        HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}");
+        bool Reached(string host) => hosts.Any(line => line?.StartsWith($"CONNECT {host}:") is true);
+        try
+        {
+            var logger = new Logger("Tests");
+            ConfigStorage.PluginConfig = null;
+            logger.Warning("off");
+            Assert.False(SpinWait.SpinUntil(() => !hosts.IsEmpty, 500));
+
+            ConfigStorage.PluginConfig = new PluginConfig { IsEnabledExtendedLogging = true };
+            logger.Info("on");
+            Assert.True(SpinWait.SpinUntil(() => Reached("logs.example"), 10000));
+            Assert.False(Reached("sentry.example"));
+
+            logger.Warning("on");
+            Assert.True(SpinWait.SpinUntil(() => Reached("sentry.example"), 10000));
+
+            var tail = LogLines()[^3..];
+            Assert.EndsWith("[WRN] off", tail[0]);
+            Assert.EndsWith("[INF] on", tail[1]);
+            Assert.EndsWith("[WRN] on", tail[2]);
+        }
+        finally
+        {
+            ConfigStorage.PluginConfig = null;
+            HttpClient.DefaultProxy = proxy;
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void MaskSecretKeepsOnlyTheLastFourCharacters()
+    {
+        var maskSecret = typeof(Logger).GetMethod("MaskSecret", BindingFlags.NonPublic | BindingFlags.Static);
+        string Mask(string value) => (string)maskSecret.Invoke(null, new object[] { value });
+
+        Assert.Equal("****f123", Mask("abcdef123"));
+        Assert.Equal("****", Mask("abcd"));
+        Assert.Null(Mask(null));
+        Assert.Equal("", Mask(""));
     }
 }
