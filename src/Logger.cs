@@ -81,6 +81,7 @@ public class Logger : ILogger
                 ),
                 LogEventLevel.Verbose,
                 "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
+                shared: true,
                 fileSizeLimitBytes: (long)Math.Pow(1024, 3) //1 Гб
             );
 

@@ -38,6 +38,22 @@ public class LoggerTests
     }
 
     [Fact]
+    public void TwoLoggersOnTwoThreadsLoseNoLine()
+    {
+        var run = Guid.NewGuid();
+        var threads = Enumerable.Range(0, 2).Select(thread => new Thread(() =>
+        {
+            var logger = new Logger("Tests");
+            for (var i = 0; i < 200; i++)
+                logger.Info($"{run} {thread} {i}");
+        })).ToList();
+        threads.ForEach(thread => thread.Start());
+        threads.ForEach(thread => thread.Join());
+
+        Assert.Equal(400, LogLines().Count(line => line.Contains($"[INF] {run} ")));
+    }
+
+    [Fact]
     public void ExtendedLoggingSendsToRemoteHostsOnlyWhileOn()
     {
         // Records the host of each CONNECT that the remote sinks send through the proxy.
