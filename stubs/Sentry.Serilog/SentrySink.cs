@@ -16,30 +16,34 @@ namespace Sentry.Serilog
     }
 
     /// <summary>
-    /// Starts the Sentry SDK with its options and closes it, flushing what is queued, when disposed.
+    /// Sends through its own Sentry client and scope, not the process-wide SDK, so sinks on other
+    /// threads neither replace nor close it; disposing flushes what is queued.
     /// </summary>
     public class SentrySink : ILogEventSink, IDisposable
     {
         private readonly SentrySerilogOptions Options;
 
-        private readonly IDisposable Sdk;
+        private readonly SentryClient Client;
+
+        private readonly Scope Scope;
 
         public SentrySink(SentrySerilogOptions options)
         {
             Options = options;
-            Sdk = SentrySdk.Init(options);
+            Client = new SentryClient(options);
+            Scope = new Scope(options);
         }
 
         public void Emit(LogEvent logEvent)
         {
             var message = logEvent.RenderMessage();
             if (logEvent.Level >= Options.MinimumEventLevel)
-                SentrySdk.CaptureEvent(new SentryEvent(logEvent.Exception) { Message = message, Level = ToSentryLevel(logEvent.Level) });
+                Client.CaptureEvent(new SentryEvent(logEvent.Exception) { Message = message, Level = ToSentryLevel(logEvent.Level) }, Scope);
             if (logEvent.Level >= Options.MinimumBreadcrumbLevel)
-                SentrySdk.AddBreadcrumb(message, level: ToBreadcrumbLevel(logEvent.Level));
+                Scope.AddBreadcrumb(message, level: ToBreadcrumbLevel(logEvent.Level));
         }
 
-        public void Dispose() => Sdk.Dispose();
+        public void Dispose() => Client.Dispose();
 
         private static SentryLevel ToSentryLevel(LogEventLevel level) => level switch
         {

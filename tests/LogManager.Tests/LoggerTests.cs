@@ -66,6 +66,7 @@ public class LoggerTests
             {
                 using var client = await listener.AcceptTcpClientAsync();
                 hosts.Enqueue(new StreamReader(client.GetStream()).ReadLine());
+                client.GetStream().Write("HTTP/1.1 502 Bad Gateway\r\n\r\n"u8);
             }
         });
         var proxy = HttpClient.DefaultProxy;
@@ -90,6 +91,19 @@ public class LoggerTests
             Assert.EndsWith("[WRN] off", tail[0]);
             Assert.EndsWith("[INF] on", tail[1]);
             Assert.EndsWith("[WRN] on", tail[2]);
+
+            // Four threads at once: each warning still reaches the error-tracking service.
+            int SentryCount() => hosts.Count(line => line?.StartsWith("CONNECT sentry.example:") is true);
+            var before = SentryCount();
+            var threads = Enumerable.Range(0, 4).Select(_ => new Thread(() =>
+            {
+                for (var i = 0; i < 100; i++)
+                    logger.Warning("at once");
+            })).ToList();
+            threads.ForEach(thread => thread.Start());
+            threads.ForEach(thread => thread.Join());
+            SpinWait.SpinUntil(() => SentryCount() >= before + 400, 10000);
+            Assert.Equal(before + 400, SentryCount());
         }
         finally
         {
