@@ -71,7 +71,8 @@ public class LoggerTests
         });
         var proxy = HttpClient.DefaultProxy;
         HttpClient.DefaultProxy = new WebProxy($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}");
-        bool Reached(string host) => hosts.Any(line => line?.StartsWith($"CONNECT {host}:") is true);
+        int Connects(string host) => hosts.Count(line => line?.StartsWith($"CONNECT {host}:") is true);
+        bool Reached(string host) => Connects(host) > 0;
         try
         {
             var logger = new Logger("Tests");
@@ -93,8 +94,7 @@ public class LoggerTests
             Assert.EndsWith("[WRN] on", tail[2]);
 
             // Four threads at once: each warning still reaches the error-tracking service.
-            int SentryCount() => hosts.Count(line => line?.StartsWith("CONNECT sentry.example:") is true);
-            var before = SentryCount();
+            var before = Connects("sentry.example");
             var threads = Enumerable.Range(0, 4).Select(_ => new Thread(() =>
             {
                 for (var i = 0; i < 100; i++)
@@ -102,8 +102,8 @@ public class LoggerTests
             })).ToList();
             threads.ForEach(thread => thread.Start());
             threads.ForEach(thread => thread.Join());
-            SpinWait.SpinUntil(() => SentryCount() >= before + 400, 10000);
-            Assert.Equal(before + 400, SentryCount());
+            SpinWait.SpinUntil(() => Connects("sentry.example") >= before + 400, 10000);
+            Assert.Equal(before + 400, Connects("sentry.example"));
         }
         finally
         {
