@@ -20,6 +20,14 @@ public class LoggerTests
     private static string[] LogLines() => File.ReadAllLines(Path.Combine(
         AppContext.BaseDirectory, "Logs", $"{DateTime.Now:dd-MM-yyyy}_{Process.GetCurrentProcess().ProcessName}.log"));
 
+    // Runs each on its own thread, all at once, and waits for them.
+    private static void AtOnce(int count, Action<int> run)
+    {
+        var threads = Enumerable.Range(0, count).Select(thread => new Thread(() => run(thread))).ToList();
+        threads.ForEach(thread => thread.Start());
+        threads.ForEach(thread => thread.Join());
+    }
+
     [Fact]
     public void EachCallAppendsOneLineAtItsLevelToTodaysFile()
     {
@@ -41,14 +49,12 @@ public class LoggerTests
     public void TwoLoggersOnTwoThreadsLoseNoLine()
     {
         var run = Guid.NewGuid();
-        var threads = Enumerable.Range(0, 2).Select(thread => new Thread(() =>
+        AtOnce(2, thread =>
         {
             var logger = new Logger("Tests");
             for (var i = 0; i < 200; i++)
                 logger.Info($"{run} {thread} {i}");
-        })).ToList();
-        threads.ForEach(thread => thread.Start());
-        threads.ForEach(thread => thread.Join());
+        });
 
         Assert.Equal(400, LogLines().Count(line => line.Contains($"[INF] {run} ")));
     }
@@ -95,13 +101,11 @@ public class LoggerTests
 
             // Four threads at once: each warning still reaches the error-tracking service.
             var before = Connects("sentry.example");
-            var threads = Enumerable.Range(0, 4).Select(_ => new Thread(() =>
+            AtOnce(4, _ =>
             {
                 for (var i = 0; i < 100; i++)
                     logger.Warning("at once");
-            })).ToList();
-            threads.ForEach(thread => thread.Start());
-            threads.ForEach(thread => thread.Join());
+            });
             SpinWait.SpinUntil(() => Connects("sentry.example") >= before + 400, 10000);
             Assert.Equal(before + 400, Connects("sentry.example"));
         }
