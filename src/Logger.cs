@@ -107,7 +107,7 @@ public class Logger : ILogger
                         {
                             o.Dsn = "https://SENTRY_PUBLIC_KEY@sentry.example/0";
                             o.SendDefaultPii = true;
-                            o.StackTraceMode = global::Sentry.StackTraceMode.Enhanced;
+                            o.StackTraceMode = Sentry.StackTraceMode.Enhanced;
                             o.Environment = "dev";
                             o.Release = "1.0.0.40540";
                             o.MinimumBreadcrumbLevel = LogEventLevel.Warning;
